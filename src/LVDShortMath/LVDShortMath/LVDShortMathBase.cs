@@ -678,7 +678,7 @@ namespace MelviRix.LVDShortMath
                     {
                         double frequency = freq.calcResult;
                         //角度计算
-                        result = 2 * Math.PI * frequency * Math.Abs(crossIndex - index) * fHResolution;
+                        result = 360 * frequency * Math.Abs(crossIndex - index) * fHResolution;
                     }
                 }
             }
