@@ -246,6 +246,10 @@ namespace LVDShortMath.Tests
             LVDShortMathBase currentMax = LVDShortMathFactory.Factory.CreateMathByName("电流峰值");
             Assert.False(currentMax.Calculate(new List<List<double>> { Sine(311) }, Units, HResolution));
             Assert.Equal("- A", currentMax.MathResult);
+
+            LVDShortMathBase powerFactor = LVDShortMathFactory.Factory.CreateMathByName("功率因素");
+            Assert.False(powerFactor.Calculate(Record(Sine(311), Sine(10, 60)), Units, HResolution));
+            Assert.Equal("- ", powerFactor.MathResult);
         }
     }
 }

@@ -80,7 +80,7 @@ namespace MelviRix.LVDShortMath
                         
 
                         if (countI > countV || countI < 2)
-                        { }
+                        { bCaled = false; }
                         else
                         {
                             // 电压和电流的上升沿或者下降沿的时间间隔
