@@ -49,8 +49,8 @@ namespace MelviRix.LVDShortMath
                     double temp2 = 0;
                     for (int i = 0; i < data_volt.Count - 1; i++)
                     {
-                        temp1 = Math.Abs(data_volt[i] * data_current[i]); 
-                        temp2 = Math.Abs(data_volt[i + 1] * data_current[i + 1]);
+                        temp1 = data_volt[i] * data_current[i]; 
+                        temp2 = data_volt[i + 1] * data_current[i + 1];
                         MathResult = MathResult + (temp1 + temp2) * RealResolution / 2;
                     }
                     MathResult = MathResult / ((data_volt.Count-1) * RealResolution);

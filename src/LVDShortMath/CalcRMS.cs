@@ -72,7 +72,7 @@ namespace MelviRix.LVDShortMath
                 }
                 else
                 {
-                    this.MathResult = "- " + units[ch];
+                    this.MathResult = "- " + units.ElementAtOrDefault(ch);
                 }
             }
             return result;

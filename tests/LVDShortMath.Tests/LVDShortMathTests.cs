@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading.Tasks;
 using MathNet.Numerics.LinearAlgebra.Double;
 using MelviRix.LVDShortMath;
 using Xunit;
@@ -148,6 +149,9 @@ namespace LVDShortMath.Tests
         public void JouleIntegralOfBurst()
         {
             Assert.Equal(7, Value(Calculate("焦耳积分", Burst()), "J"), 0.01);
+            // 起点和终点相邻时也要计入最后一个梯形
+            List<double> zero = new List<double> { 0, 0, 0, 0 };
+            Assert.Equal("4.0000J", Calculate("焦耳积分", new List<List<double>> { zero, zero, zero, new List<double> { 0, 2, -2, 0 } }, Units, 1).MathResult);
         }
 
         [Fact]
@@ -160,7 +164,7 @@ namespace LVDShortMath.Tests
         public void ArcingEnergyOfBurst()
         {
             // 311V × 10A / 2 × 0.14s
-            Assert.Equal(217.7, Value(Calculate("燃弧能量", Burst()), "W"), 0.1);
+            Assert.Equal(217.7, Value(Calculate("燃弧能量", Burst()), "J"), 0.1);
         }
 
         [Fact]
@@ -175,6 +179,8 @@ namespace LVDShortMath.Tests
         public void ActivePowerOfCurrentInPhase()
         {
             Assert.Equal("1.5558kW", Calculate("有功功率", Record(Sine(311), Sine(10))).MathResult);
+            // 311V × 10A / 2 × cos60°
+            Assert.Equal(777.5, Value(Calculate("有功功率", Record(Sine(311), Sine(10, 60))), "W"), 1.0);
         }
 
         [Fact]
@@ -250,6 +256,21 @@ namespace LVDShortMath.Tests
             LVDShortMathBase powerFactor = LVDShortMathFactory.Factory.CreateMathByName("功率因素");
             Assert.False(powerFactor.Calculate(Record(Sine(311), Sine(10, 60)), Units, HResolution));
             Assert.Equal("- ", powerFactor.MathResult);
+            // 电流为 0 时不能卡死
+            Assert.True(Task.Run(() => Assert.False(powerFactor.Calculate(Record(Sine(311)), Units, HResolution))).Wait(5000));
+            // 频率按 Ch01 计算，Ch01 无信号时失败
+            List<List<double>> voltOnCh02 = Record(Sine(0), Sine(10, 60, 0.02, 0.16));
+            voltOnCh02[1] = Sine(311);
+            powerFactor.VoltCh01Index = 1;
+            Assert.False(powerFactor.Calculate(voltOnCh02, Units, HResolution));
+
+            foreach (string name in new[] { "最大值", "最小值", "峰峰值", "有效值", "平均值", "面积" })
+            {
+                LVDShortMathBase math = LVDShortMathFactory.Factory.CreateMathByName(name);
+                math.VoltCh01Index = 4;
+                Assert.False(math.Calculate(Record(Sine(311)), Units, HResolution));
+                Assert.Equal("- ", math.MathResult);
+            }
         }
     }
 }

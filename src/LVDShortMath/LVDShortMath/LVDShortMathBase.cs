@@ -779,7 +779,7 @@ namespace MelviRix.LVDShortMath
                 }
                 else
                 {
-                    MathResult = "- " + units[chIndex];
+                    MathResult = "- " + units.ElementAtOrDefault(chIndex);
                 }
             }
             return isCalculate;
@@ -855,7 +855,7 @@ namespace MelviRix.LVDShortMath
                 }
                 else
                 {
-                    MathResult = "- " + units[chIndex];
+                    MathResult = "- " + units.ElementAtOrDefault(chIndex);
                 }
             }
             return isCalculate;

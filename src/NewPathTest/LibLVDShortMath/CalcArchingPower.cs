@@ -19,7 +19,7 @@ namespace MelviRix.LVDShortMath
             // 但是如果xxxYyyIndex=-1表示不设置，但是Zzz设置为Enable的时候，要么程序代码出错，要么界面设置出错
             // 比如电压通道1，电压通道2，电流通道1都要设置，则索引分别====> VoltCh01Index=n，VoltCh02Index=m，CurrentCh01Index=m+1；
             // 如果加上其他参数，则再顺延
-            MathUnit = "W";
+            MathUnit = "J";
             AllData = false;
             VoltCh01Index = 0;
             VoltCh02Index = -1;

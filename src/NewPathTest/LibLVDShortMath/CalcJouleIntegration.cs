@@ -126,7 +126,7 @@ namespace MelviRix.LVDShortMath
                     {
                         double cI = 0, cV = 0;
 
-                        for (i = stableStart; i < stableEnd - 1; i++)
+                        for (i = stableStart; i < stableEnd; i++)
                         {
                             cI = Math.Abs(chI[i]) * Math.Abs(chI[i]);
                             cV = Math.Abs(chI[i + 1]) * Math.Abs(chI[i + 1]);

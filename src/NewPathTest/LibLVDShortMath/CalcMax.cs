@@ -90,7 +90,7 @@ namespace MelviRix.LVDShortMath
                 }
                 else
                 {
-                    MathResult = "- " + units[ChIndex];
+                    MathResult = "- " + units.ElementAtOrDefault(ChIndex);
                 }
             }
 

@@ -93,7 +93,7 @@ namespace MelviRix.LVDShortMath
                 }
                 else
                 {
-                    MathResult = "- " + units[ChIndex];
+                    MathResult = "- " + units.ElementAtOrDefault(ChIndex);
                 }
             }
 

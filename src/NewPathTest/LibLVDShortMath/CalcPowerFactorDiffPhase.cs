@@ -102,6 +102,8 @@ namespace MelviRix.LVDShortMath
                                 result = Math.Cos((2 * Math.PI) * freqResult * IVInterval * dIntervalPillarInx);
                                 bCaled = true;
                             }
+                            else
+                                bCaled = false;
                         }
                     }
                 }
@@ -162,7 +164,7 @@ namespace MelviRix.LVDShortMath
 
             while (i < chData.Count)
             {
-                while (i < chData.Count && chData[i] < upEdgeV)
+                while (i < chData.Count && chData[i] <= upEdgeV)
                 {
                     i++;
                 }
@@ -182,7 +184,7 @@ namespace MelviRix.LVDShortMath
                     i--;
                 }
                 IdxDownBackword.Add(i);
-                while (i >= 0 && chData[i] < upEdgeV)
+                while (i >= 0 && chData[i] <= upEdgeV)
                 {
                     i--;
                 }
@@ -213,7 +215,7 @@ namespace MelviRix.LVDShortMath
                 i = count - 1;
                 while (i > 0)
                 {
-                    while (i > 0 && chData[i] < upEdgeV)
+                    while (i > 0 && chData[i] <= upEdgeV)
                     {
                         i--;
                     }
