@@ -38,7 +38,7 @@ namespace MelviRix.LVDShortMath
         private double result;
         #endregion
 
-        #region Strip
+        #region Property
         public string Title
         {
             get

@@ -24,7 +24,7 @@ namespace MelviRix.LVDShortMath
         private ObservableCollection<LVDShortMathBase> mathItems;
         #endregion
 
-        #region 
+        #region Property
         public ObservableCollection<LVDShortMathBase> MathItems
         {
             get
@@ -49,13 +49,13 @@ namespace MelviRix.LVDShortMath
         public LVDShortMathBase CreateMathByType(string mathType)
         {
             LVDShortMathBase item = null;
-            Assembly thisTable = Assembly.GetExecutingAssembly();
-            Type[] t = thisTable.GetTypes();
-            for (int index = 0; index < t.Length; ++index)
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            Type[] types = assembly.GetTypes();
+            for (int index = 0; index < types.Length; ++index)
             {
-                if (t[index].BaseType == typeof(LVDShortMathBase) && t[index].ToString().EndsWith(mathType))
+                if (types[index].BaseType == typeof(LVDShortMathBase) && types[index].ToString().EndsWith(mathType))
                 {
-                    item = Activator.CreateInstance(t[index]) as LVDShortMathBase;
+                    item = Activator.CreateInstance(types[index]) as LVDShortMathBase;
                     break;
                 }
             }
