@@ -37,7 +37,7 @@ namespace MelviRix.LVDShortMath
             bool result = false;
             int ch_volt = GetMathVoltCh();
             int ch_current = GetMathCurrentCh();
-            double MathResult = 0;
+            double resultValue = 0;
             try
             {
                 if ((ch_volt >= 0 && ch_current > 0 && ch_volt < datas.Count) && (ch_current < datas.Count))
@@ -51,9 +51,9 @@ namespace MelviRix.LVDShortMath
                     {
                         temp1 = data_volt[i] * data_current[i]; 
                         temp2 = data_volt[i + 1] * data_current[i + 1];
-                        MathResult = MathResult + (temp1 + temp2) * RealResolution / 2;
+                        resultValue = resultValue + (temp1 + temp2) * RealResolution / 2;
                     }
-                    MathResult = MathResult / ((data_volt.Count-1) * RealResolution);
+                    resultValue = resultValue / ((data_volt.Count-1) * RealResolution);
                     result = true;
                 }
             }
@@ -67,11 +67,11 @@ namespace MelviRix.LVDShortMath
             {
                 if (this.MathUnit!="")
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, this.MathUnit);
+                    this.MathResult = ConvertValueWithUnit(resultValue, this.MathUnit);
                 }
                 else
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, units[ch_volt]);
+                    this.MathResult = ConvertValueWithUnit(resultValue, units[ch_volt]);
                 }
             }
             else

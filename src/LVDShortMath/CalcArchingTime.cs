@@ -37,7 +37,7 @@ namespace MelviRix.LVDShortMath
         {
             bool result = false;
             int ch = GetMathCurrentCh();
-            double MathResult = 0;
+            double resultValue = 0;
             try
             {
                 if (ch >= 0 && ch < datas.Count)
@@ -71,7 +71,7 @@ namespace MelviRix.LVDShortMath
 
                     if (arch_start_index > 0)
                     {
-                        MathResult = (Math.Abs(arch_start_index)) * RealResolution;
+                        resultValue = (Math.Abs(arch_start_index)) * RealResolution;
                         result = true;
                     }
                 }
@@ -86,11 +86,11 @@ namespace MelviRix.LVDShortMath
             {
                 if (this.MathUnit != "")
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, this.MathUnit);
+                    this.MathResult = ConvertValueWithUnit(resultValue, this.MathUnit);
                 }
                 else
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, units[ch]);
+                    this.MathResult = ConvertValueWithUnit(resultValue, units[ch]);
                 }
             }
             else

@@ -36,7 +36,7 @@ namespace MelviRix.LVDShortMath
         {
             bool result = false;
             int ch = GetMathCh();
-            double MathResult = 0;
+            double resultValue = 0;
             try
             {
                 if (ch >= 0 && ch < datas.Count)
@@ -44,7 +44,7 @@ namespace MelviRix.LVDShortMath
                     List<double> data = datas[ch];
                     double max = data.Maximum();
                     double min = data.Minimum();
-                    MathResult = Math.Abs(max - min);
+                    resultValue = Math.Abs(max - min);
                     result = true;
                 }
             }
@@ -58,11 +58,11 @@ namespace MelviRix.LVDShortMath
             {
                 if (this.MathUnit != "")
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, this.MathUnit);
+                    this.MathResult = ConvertValueWithUnit(resultValue, this.MathUnit);
                 }
                 else
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, units[ch]);
+                    this.MathResult = ConvertValueWithUnit(resultValue, units[ch]);
                 }
             }
             else

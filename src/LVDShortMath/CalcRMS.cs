@@ -37,13 +37,13 @@ namespace MelviRix.LVDShortMath
         {
             bool result = false;
             int ch = GetMathCh();
-            double MathResult = 0;
+            double resultValue = 0;
             try
             {
                 if (ch >= 0 && ch < datas.Count)
                 {
                     List<double> data = datas[ch];
-                    MathResult = data.RootMeanSquare();
+                    resultValue = data.RootMeanSquare();
                     result = true;
                 }
             }
@@ -57,11 +57,11 @@ namespace MelviRix.LVDShortMath
             {
                 if (this.MathUnit != "")
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, this.MathUnit);
+                    this.MathResult = ConvertValueWithUnit(resultValue, this.MathUnit);
                 }
                 else
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, units[ch]);
+                    this.MathResult = ConvertValueWithUnit(resultValue, units[ch]);
                 }
             }
             else

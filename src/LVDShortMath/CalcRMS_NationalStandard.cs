@@ -36,7 +36,7 @@ namespace MelviRix.LVDShortMath
         {
             bool result = false;
             int ch = GetMathCurrentCh();
-            double MathResult = 0;
+            double resultValue = 0;
             try
             {
                 if (ch >= 0 && ch < datas.Count)
@@ -159,7 +159,7 @@ namespace MelviRix.LVDShortMath
                                 square_value[i] = square_value[i] * square_value[i];
                             }
                             double finalAverage = ((square_value[0] + 4 * (square_value[1] + square_value[3] + square_value[5] + square_value[7] + square_value[9]) + 2 * (square_value[2] + square_value[4] + square_value[6] + square_value[8]) + square_value[10]) / 30);
-                            MathResult = Math.Pow(finalAverage, 0.5);
+                            resultValue = Math.Pow(finalAverage, 0.5);
                             result = true;
                         }
                         else result = false;
@@ -176,11 +176,11 @@ namespace MelviRix.LVDShortMath
             {
                 if (this.MathUnit != "")
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, this.MathUnit);
+                    this.MathResult = ConvertValueWithUnit(resultValue, this.MathUnit);
                 }
                 else
                 {
-                    this.MathResult = ConvertValueWithUnit(MathResult, units[ch]);
+                    this.MathResult = ConvertValueWithUnit(resultValue, units[ch]);
                 }
             }
             else
