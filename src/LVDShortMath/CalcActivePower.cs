@@ -45,13 +45,13 @@ namespace MelviRix.LVDShortMath
                     List<double> data_volt = datas[ch_volt];
                     List<double> data_current = datas[ch_current];
                     Double RealResolution = HResolution;
-                    double temp1 = 0;
-                    double temp2 = 0;
+                    double power_left = 0;
+                    double power_right = 0;
                     for (int i = 0; i < data_volt.Count - 1; i++)
                     {
-                        temp1 = data_volt[i] * data_current[i]; 
-                        temp2 = data_volt[i + 1] * data_current[i + 1];
-                        resultValue = resultValue + (temp1 + temp2) * RealResolution / 2;
+                        power_left = data_volt[i] * data_current[i]; 
+                        power_right = data_volt[i + 1] * data_current[i + 1];
+                        resultValue = resultValue + (power_left + power_right) * RealResolution / 2;
                     }
                     resultValue = resultValue / ((data_volt.Count-1) * RealResolution);
                     result = true;

@@ -45,19 +45,19 @@ namespace MelviRix.LVDShortMath
             bool bCaled = false;
 
             // 统一获取索引变量值
-            int ChIndex = GetMathVoltCh();
-            int VChIndex = GetMathCurrentCh();
+            int VChIndex = GetMathVoltCh();
+            int ChIndex = GetMathCurrentCh();
 
             double result = 0;
 
             try
             {
                 // 参数防护，不能为非法值，检查是否计算范围在0～总数。
-                if (VChIndex >= 0 && VChIndex < datas.Count)
+                if (ChIndex >= 0 && ChIndex < datas.Count)
                 {
                     // 获取数据
-                    List<double> chI = datas[VChIndex];
-                    List<double> chV = datas[ChIndex];
+                    List<double> chI = datas[ChIndex];
+                    List<double> chV = datas[VChIndex];
 
                     double average  = MathNet.Numerics.Statistics.Statistics.Mean(chI);
                     double max      = MathNet.Numerics.Statistics.Statistics.Maximum(chI);
@@ -93,15 +93,15 @@ namespace MelviRix.LVDShortMath
 
                     if (nValidCount > 0)
                     {
-                        double cI = 0, cV = 0;
+                        double leftValue = 0, rightValue = 0;
 
                         for (i = 0; i < nValidCount - 1; i++)
                         {
-                            cI = Math.Abs(chV[i]) * Math.Abs(chI[i]);
-                            cV = Math.Abs(chV[i + 1]) * Math.Abs(chI[i + 1]);
+                            leftValue = Math.Abs(chV[i]) * Math.Abs(chI[i]);
+                            rightValue = Math.Abs(chV[i + 1]) * Math.Abs(chI[i + 1]);
 
                             // 梯形积分得到的结果，也就是公因数1/2
-                            result += (cI + cV) * deltaT / 2.0;
+                            result += (leftValue + rightValue) * deltaT / 2.0;
                         }
 
                         bCaled = true;
@@ -125,7 +125,7 @@ namespace MelviRix.LVDShortMath
                 }
                 else
                 {
-                    MathResult = ConvertValueWithUnit(result, units[ChIndex]);
+                    MathResult = ConvertValueWithUnit(result, units[VChIndex]);
                 }
             }
             else
@@ -136,7 +136,7 @@ namespace MelviRix.LVDShortMath
                 }
                 else
                 {
-                    MathResult = "- " + units[ChIndex];
+                    MathResult = "- " + units[VChIndex];
                 }
             }
 

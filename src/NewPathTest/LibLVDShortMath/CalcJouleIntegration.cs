@@ -124,15 +124,15 @@ namespace MelviRix.LVDShortMath
                     // 2.计算结果，先进行判断，起始点是否小于终值
                     if (bCaled && stableStart < stableEnd)
                     {
-                        double cI = 0, cV = 0;
+                        double leftValue = 0, rightValue = 0;
 
                         for (i = stableStart; i < stableEnd; i++)
                         {
-                            cI = Math.Abs(chI[i]) * Math.Abs(chI[i]);
-                            cV = Math.Abs(chI[i + 1]) * Math.Abs(chI[i + 1]);
+                            leftValue = Math.Abs(chI[i]) * Math.Abs(chI[i]);
+                            rightValue = Math.Abs(chI[i + 1]) * Math.Abs(chI[i + 1]);
 
                             // 梯形积分得到的结果，也就是公因数1/2
-                            result += (cI + cV) * deltaT / 2.0;
+                            result += (leftValue + rightValue) * deltaT / 2.0;
                         }
                     }
                     else
