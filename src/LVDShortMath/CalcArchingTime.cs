@@ -49,20 +49,20 @@ namespace MelviRix.LVDShortMath
                     double uplimit = Mean + (Max - Min) * this.Tolerance;
                     double lowlimit = Mean - (Max - Min) * this.Tolerance;
 
-                    bool finID = false;
+                    bool find = false;
                     int index = data.Count;
                     int arch_start_index = 0;
-                    while (!finID && index > 0)
+                    while (!find && index > 0)
                     {
                         if (data[index - 1] > uplimit|| data[index - 1] < lowlimit)
                         {
                             arch_start_index = index;
-                            finID = true;
+                            find = true;
                         }
                         else
                         {
                             arch_start_index = 0;
-                            finID = false;
+                            find = false;
                         }
                         index--;
                     }

@@ -92,33 +92,33 @@ namespace MelviRix.LVDShortMath
                         Stable_timing_List_start = new List<int>();
                         Stable_timing_List_end = new List<int>();
 
-                        bool finID = false;
+                        bool find = false;
                         while (index < data.Count)
                         {
-                            finID = false;
-                            while (index < data.Count && !finID)
+                            find = false;
+                            while (index < data.Count && !find)
                             {
-                                if (data[index] > uplimit_time) finID = true;
+                                if (data[index] > uplimit_time) find = true;
                                 else index++;
                             }
                             Stable_timing_List_start.Add(index);
 
-                            finID = false;
-                            while (index < data.Count && !finID)
+                            find = false;
+                            while (index < data.Count && !find)
                             {
-                                if (data[index] < lowlimit_time) finID = true;
+                                if (data[index] < lowlimit_time) find = true;
                                 else index++;
                             }
                             Stable_timing_List_end.Add(index);
                         }
 
                         #region Calculate arc parameters
-                        List<double> archPamameter = new List<double>();
+                        List<double> archParameter = new List<double>();
                         List<int> archXIndex = new List<int>();
                         for (int index_Rect = 0; index_Rect < Stable_timing_List_start.Count - 1; index_Rect++)
                         {
                             Double arch_parameter = data.Skip(Stable_timing_List_start[index_Rect]).Take((Stable_timing_List_end[index_Rect] - Stable_timing_List_start[index_Rect] + 1)).Maximum();
-                            archPamameter.Add(arch_parameter);
+                            archParameter.Add(arch_parameter);
                             int i = Stable_timing_List_start[index_Rect];
                             while (i < Stable_timing_List_end[index_Rect] + 1)
                             {
@@ -138,14 +138,14 @@ namespace MelviRix.LVDShortMath
                         #endregion
 
                         int n = 3;
-                        int loopNum = archPamameter.Count;
+                        int loopNum = archParameter.Count;
                         if (loopNum > 2 && loopNum < 50)
                         {
                             double[,] pArr = new double[loopNum, 2];
                             for (int i = 0; i < loopNum; i++)
                             {
                                 pArr[i, 0] = archXIndex[i];
-                                pArr[i, 1] = archPamameter[i];
+                                pArr[i, 1] = archParameter[i];
                             }
                             CustomArithmetic ca = new CustomArithmetic();
                             DenseVector c_3 = ca.CalcCurveFittingCoefficient(pArr, n);

@@ -69,7 +69,7 @@ namespace MelviRix.LVDShortMath
                     double max      = MathNet.Numerics.Statistics.Statistics.Maximum(chData);
                     double min      = MathNet.Numerics.Statistics.Statistics.Minimum(chData);
 
-                    double upEgde   = average + (max - min) * Tolerance;
+                    double upEdge   = average + (max - min) * Tolerance;
                     double downEdge = average - (max - min) * Tolerance;
 
                     int i = 0;
@@ -78,12 +78,12 @@ namespace MelviRix.LVDShortMath
                     // 找到关键时间索引值
                     List<int> IdxDownForward    = new List<int>();
                     List<int> IdxUpForward      = new List<int>();
-                    List<int> IdxUpBackword     = new List<int>();
-                    List<int> IdxDownBackword   = new List<int>();
+                    List<int> IdxUpBackward     = new List<int>();
+                    List<int> IdxDownBackward   = new List<int>();
 
                     while (i < chData.Count)
                     {
-                        while (i < chData.Count && chData[i] <= upEgde)
+                        while (i < chData.Count && chData[i] <= upEdge)
                         {
                             i++;
                         }
@@ -102,25 +102,25 @@ namespace MelviRix.LVDShortMath
                         {
                             i--;
                         }
-                        IdxDownBackword.Add(i);
-                        while (i >= 0 && chData[i] <= upEgde)
+                        IdxDownBackward.Add(i);
+                        while (i >= 0 && chData[i] <= upEdge)
                         {
                             i--;
                         }
-                        IdxUpBackword.Add(i);
+                        IdxUpBackward.Add(i);
                     }
 
-                    if (IdxDownForward.Count > 2 && IdxDownBackword.Count > 2 && IdxUpForward[0] < IdxUpBackword[0]) // 潜在的
+                    if (IdxDownForward.Count > 2 && IdxDownBackward.Count > 2 && IdxUpForward[0] < IdxUpBackward[0]) // 潜在的
                     {
                         // 有一组数据，就重新计算平均值，以及沿阈值
                         average  = 0;
-                        for (i = IdxUpForward[0]; i < IdxUpBackword[0] + 1; i++)
+                        for (i = IdxUpForward[0]; i < IdxUpBackward[0] + 1; i++)
                         {
                             average += chData[i];
                         }
-                        average = average / (IdxUpBackword[0] + 1 - IdxUpForward[0]);
+                        average = average / (IdxUpBackward[0] + 1 - IdxUpForward[0]);
 
-                        upEgde = average + (max - min) * Tolerance;
+                        upEdge = average + (max - min) * Tolerance;
                         downEdge = average - (max - min) * Tolerance;
 
                         // 找到更精确的上升沿索引
@@ -137,7 +137,7 @@ namespace MelviRix.LVDShortMath
                             bFoundIdx = false;
                             while (i < chData.Count && !bFoundIdx)
                             {
-                                if (chData[i] > upEgde)
+                                if (chData[i] > upEdge)
                                 {
                                     bFoundIdx = true;
                                 }

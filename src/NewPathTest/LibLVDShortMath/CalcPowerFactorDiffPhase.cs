@@ -56,7 +56,7 @@ namespace MelviRix.LVDShortMath
                 if (ChIndex >= 0 && ChIndex < datas.Count)
                 {
                     // 1. 调用每秒频率计算函数，获取平局每秒频率 
-                    CalcFrequency calcFrequnce = new CalcFrequency();
+                    CalcFrequency calcFrequency = new CalcFrequency();
                     double dIntervalPillarInx = HResolution;
 
 
@@ -94,10 +94,10 @@ namespace MelviRix.LVDShortMath
                             }
 
                             // 计算频率
-                            bool bFreqCaled = calcFrequnce.Calculate(datas, units, HResolution, 0, 0);
+                            bool bFreqCaled = calcFrequency.Calculate(datas, units, HResolution, 0, 0);
                             if (bFreqCaled)
                             {
-                                double freqResult = calcFrequnce.calcResult;
+                                double freqResult = calcFrequency.calcResult;
 
                                 result = Math.Cos((2 * Math.PI) * freqResult * IVInterval * dIntervalPillarInx);
                                 bCaled = true;
@@ -159,8 +159,8 @@ namespace MelviRix.LVDShortMath
             // 找到关键时间索引值
             List<int> IdxDownForward    = new List<int>();
             List<int> IdxUpForward      = new List<int>();
-            List<int> IdxUpBackword     = new List<int>();
-            List<int> IdxDownBackword   = new List<int>();
+            List<int> IdxUpBackward     = new List<int>();
+            List<int> IdxDownBackward   = new List<int>();
 
             while (i < chData.Count)
             {
@@ -183,23 +183,23 @@ namespace MelviRix.LVDShortMath
                 {
                     i--;
                 }
-                IdxDownBackword.Add(i);
+                IdxDownBackward.Add(i);
                 while (i >= 0 && chData[i] <= upEdgeV)
                 {
                     i--;
                 }
-                IdxUpBackword.Add(i);
+                IdxUpBackward.Add(i);
             }
 
-            if (IdxDownForward.Count > 2 && IdxDownBackword.Count > 2 && IdxUpForward[0] < IdxUpBackword[0]) // 潜在的
+            if (IdxDownForward.Count > 2 && IdxDownBackward.Count > 2 && IdxUpForward[0] < IdxUpBackward[0]) // 潜在的
             {
                 // 有一组数据，就重新计算平均值，以及沿阈值
                 average  = 0;
-                for (i = IdxUpForward[0]; i < IdxUpBackword[0] + 1; i++)
+                for (i = IdxUpForward[0]; i < IdxUpBackward[0] + 1; i++)
                 {
                     average += chData[i];
                 }
-                average /= IdxUpBackword[0] + 1 - IdxUpForward[0];
+                average /= IdxUpBackward[0] + 1 - IdxUpForward[0];
 
                 upEdgeV = average + (max - min) * this.Tolerance;
                 downEdgeV = average - (max - min) * this.Tolerance;

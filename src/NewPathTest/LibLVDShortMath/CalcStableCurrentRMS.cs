@@ -70,8 +70,8 @@ namespace MelviRix.LVDShortMath
 
 
                     List<int> peakValueIdx      = new List<int>();
-                    List<int> peakValueDownEgdeStart   = new List<int>();
-                    List<int> peakValueDownEgdeEnd     = new List<int>();
+                    List<int> peakValueDownEdgeStart   = new List<int>();
+                    List<int> peakValueDownEdgeEnd     = new List<int>();
 
                     // 找到关键时间索引值
 
@@ -93,7 +93,7 @@ namespace MelviRix.LVDShortMath
                         }
 
                         // 找到信号大于阈值的索引点
-                        peakValueDownEgdeStart.Add(i);
+                        peakValueDownEdgeStart.Add(i);
                         int count = 0;
 
                         bFoundDownEdge = false;
@@ -110,17 +110,17 @@ namespace MelviRix.LVDShortMath
                             }
                         }
 
-                        peakValueDownEgdeEnd.Add(i);
+                        peakValueDownEdgeEnd.Add(i);
                         peakValueIdx.Add(count);
                     }
 
                     // 根据阈值过滤结果
                     var filteredList = new List<double>();
 
-                    for (i = 0; i < peakValueDownEgdeStart.Count - 1; i++)
+                    for (i = 0; i < peakValueDownEdgeStart.Count - 1; i++)
                     {
-                        int nStart = peakValueDownEgdeStart[i];
-                        int nEnd = peakValueDownEgdeEnd[i];
+                        int nStart = peakValueDownEdgeStart[i];
+                        int nEnd = peakValueDownEdgeEnd[i];
 
                         filteredList.Add(chData.Skip(nStart).Take(nEnd - nStart + 1).Max());
                     }
@@ -134,7 +134,7 @@ namespace MelviRix.LVDShortMath
                         {
                             // 通过比较，找到一组数据
                             double M = filteredList[i];
-                            double m = chData.Skip(peakValueDownEgdeStart[i]).Take(peakValueDownEgdeStart[i + 1] - peakValueDownEgdeStart[i] + 1).Min();
+                            double m = chData.Skip(peakValueDownEdgeStart[i]).Take(peakValueDownEdgeStart[i + 1] - peakValueDownEdgeStart[i] + 1).Min();
 
                             // 公式的方式
                             // 通道信号具体数值也不知道，只好计算两个相邻数据之间的数值
