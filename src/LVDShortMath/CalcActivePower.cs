@@ -44,16 +44,15 @@ namespace MelviRix.LVDShortMath
                 {
                     List<double> data_volt = datas[ch_volt];
                     List<double> data_current = datas[ch_current];
-                    Double RealResolution = HResolution;
                     double power_left = 0;
                     double power_right = 0;
                     for (int i = 0; i < data_volt.Count - 1; i++)
                     {
                         power_left = data_volt[i] * data_current[i]; 
                         power_right = data_volt[i + 1] * data_current[i + 1];
-                        resultValue = resultValue + (power_left + power_right) * RealResolution / 2;
+                        resultValue = resultValue + (power_left + power_right) * HResolution / 2;
                     }
-                    resultValue = resultValue / ((data_volt.Count-1) * RealResolution);
+                    resultValue = resultValue / ((data_volt.Count-1) * HResolution);
                     result = true;
                 }
             }

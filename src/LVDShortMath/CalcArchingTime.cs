@@ -66,12 +66,10 @@ namespace MelviRix.LVDShortMath
                         }
                         index--;
                     }
-                    
-                    double RealResolution = HResolution;
 
                     if (arch_start_index > 0)
                     {
-                        resultValue = (Math.Abs(arch_start_index)) * RealResolution;
+                        resultValue = arch_start_index * HResolution;
                         result = true;
                     }
                 }

@@ -76,10 +76,10 @@ namespace MelviRix.LVDShortMath
                         Stable_timing_List_end[0] < Stable_timing_List_start1[0]
                         )
                     {
-                        double start_avg = Stable_timing_List_end[0];
-                        double end_avg = Stable_timing_List_start1[0];
+                        int start_avg = Stable_timing_List_end[0];
+                        int end_avg = Stable_timing_List_start1[0];
 
-                        for (int index_ii = (int)start_avg; index_ii < end_avg + 1; index_ii++)
+                        for (int index_ii = start_avg; index_ii < end_avg + 1; index_ii++)
                         {
                             Mean += data[index_ii];
                         }

@@ -495,7 +495,6 @@ namespace MelviRix.LVDShortMath
             {
                 if (chIndex >= 0 && chIndex < datas.Count)
                 {
-                    double fHResoultion = HResolution;
                     List<double> list = datas[chIndex];
                     double avg = MathNet.Numerics.Statistics.Statistics.Mean(list);
                     double max_1 = MathNet.Numerics.Statistics.Statistics.Maximum(list);
@@ -557,7 +556,7 @@ namespace MelviRix.LVDShortMath
                     }
                     if (isCalculate && start_index < end_index)
                     {
-                        result = Math.Abs(end_index - start_index) * fHResoultion;
+                        result = Math.Abs(end_index - start_index) * HResolution;
                     }
                     else isCalculate = false;
                 }
@@ -633,13 +632,12 @@ namespace MelviRix.LVDShortMath
             {
                 if (chIndex >= 0 && chIndex < datas.Count)
                 {
-                    double fHResolution = HResolution;
                     List<double> list = datas[chIndex];
                     List<double> lstTemp = new List<double>();
                     //偏导数计算
                     for (int i = 1; i < list.Count - 1; ++i)
                     {
-                        lstTemp.Add((list[i + 1] + list[i - 1] - 2 * list[i]) / (fHResolution * fHResolution));
+                        lstTemp.Add((list[i + 1] + list[i - 1] - 2 * list[i]) / (HResolution * HResolution));
                     }
                     int index = 0;
                     double max = MathNet.Numerics.Statistics.Statistics.Maximum(lstTemp);
@@ -678,7 +676,7 @@ namespace MelviRix.LVDShortMath
                     {
                         double frequency = freq.calcResult;
                         //角度计算
-                        result = 360 * frequency * Math.Abs(crossIndex - index) * fHResolution;
+                        result = 360 * frequency * Math.Abs(crossIndex - index) * HResolution;
                     }
                 }
             }
@@ -751,11 +749,10 @@ namespace MelviRix.LVDShortMath
             double result = 0.0;
             if (chIndex >= 0 && chIndex < datas.Count)
             {
-                double fHResolution = HResolution;
                 List<double> list = datas[chIndex];
                 for (int i = 0; i < list.Count - 1; ++i)
                 {
-                    result += (list[i] + list[i + 1]) / 2 * fHResolution;
+                    result += (list[i] + list[i + 1]) / 2 * HResolution;
                 }
                 isCalculate = true;
             }

@@ -57,7 +57,6 @@ namespace MelviRix.LVDShortMath
                 {
                     // 1. 调用每秒频率计算函数，获取平局每秒频率 
                     CalcFrequency calcFrequency = new CalcFrequency();
-                    double dIntervalPillarInx = HResolution;
 
 
                     // 获取数据
@@ -99,7 +98,7 @@ namespace MelviRix.LVDShortMath
                             {
                                 double freqResult = calcFrequency.calcResult;
 
-                                result = Math.Cos((2 * Math.PI) * freqResult * IVInterval * dIntervalPillarInx);
+                                result = Math.Cos((2 * Math.PI) * freqResult * IVInterval * HResolution);
                                 bCaled = true;
                             }
                             else
