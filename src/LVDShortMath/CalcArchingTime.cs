@@ -51,25 +51,25 @@ namespace MelviRix.LVDShortMath
 
                     bool find = false;
                     int index = data.Count;
-                    int arch_start_index = 0;
+                    int arch_end_index = 0;
                     while (!find && index > 0)
                     {
                         if (data[index - 1] > uplimit|| data[index - 1] < lowlimit)
                         {
-                            arch_start_index = index;
+                            arch_end_index = index;
                             find = true;
                         }
                         else
                         {
-                            arch_start_index = 0;
+                            arch_end_index = 0;
                             find = false;
                         }
                         index--;
                     }
 
-                    if (arch_start_index > 0)
+                    if (arch_end_index > 0)
                     {
-                        resultValue = arch_start_index * HResolution;
+                        resultValue = arch_end_index * HResolution;
                         result = true;
                     }
                 }

@@ -46,8 +46,8 @@ namespace MelviRix.LVDShortMath
                     double Mean = data.Mean();
                     double Max = data.Maximum();
                     double Min = data.Minimum();
-                    double uplimit_time = Mean + (Max - Min) * Tolerance;
-                    double lowlimit_time = Mean - (Max - Min) * Tolerance;
+                    double uplimit = Mean + (Max - Min) * Tolerance;
+                    double lowlimit = Mean - (Max - Min) * Tolerance;
                     int index = 0;
                     List<int> Stable_timing_List_start = new List<int>();
                     List<int> Stable_timing_List_end = new List<int>();
@@ -58,17 +58,17 @@ namespace MelviRix.LVDShortMath
 
                     while (index < data.Count)
                     {
-                        while (index < data.Count && data[index] < uplimit_time) index++;
+                        while (index < data.Count && data[index] < uplimit) index++;
                         Stable_timing_List_start.Add(index);
-                        while (index < data.Count && data[index] > lowlimit_time) index++;
+                        while (index < data.Count && data[index] > lowlimit) index++;
                         Stable_timing_List_end.Add(index);
                     }
                     index = data.Count - 1;
                     while (index >= 0)
                     {
-                        while (index >= 0 && data[index] > lowlimit_time) index--;
+                        while (index >= 0 && data[index] > lowlimit) index--;
                         Stable_timing_List_end1.Add(index);
-                        while (index >= 0 && data[index] < uplimit_time) index--;
+                        while (index >= 0 && data[index] < uplimit) index--;
                         Stable_timing_List_start1.Add(index);
                     }
 
@@ -85,8 +85,8 @@ namespace MelviRix.LVDShortMath
                         }
                         Mean /= (end_avg + 1 - start_avg);
 
-                        uplimit_time = Mean + (Max - Min) * Tolerance;
-                        lowlimit_time = Mean - (Max - Min) * Tolerance;
+                        uplimit = Mean + (Max - Min) * Tolerance;
+                        lowlimit = Mean - (Max - Min) * Tolerance;
 
                         index = 0;
                         Stable_timing_List_start = new List<int>();
@@ -98,7 +98,7 @@ namespace MelviRix.LVDShortMath
                             find = false;
                             while (index < data.Count && !find)
                             {
-                                if (data[index] > uplimit_time) find = true;
+                                if (data[index] > uplimit) find = true;
                                 else index++;
                             }
                             Stable_timing_List_start.Add(index);
@@ -106,7 +106,7 @@ namespace MelviRix.LVDShortMath
                             find = false;
                             while (index < data.Count && !find)
                             {
-                                if (data[index] < lowlimit_time) find = true;
+                                if (data[index] < lowlimit) find = true;
                                 else index++;
                             }
                             Stable_timing_List_end.Add(index);

@@ -633,19 +633,19 @@ namespace MelviRix.LVDShortMath
                 if (chIndex >= 0 && chIndex < datas.Count)
                 {
                     List<double> list = datas[chIndex];
-                    List<double> lstTemp = new List<double>();
+                    List<double> lstDerivative = new List<double>();
                     //偏导数计算
                     for (int i = 1; i < list.Count - 1; ++i)
                     {
-                        lstTemp.Add((list[i + 1] + list[i - 1] - 2 * list[i]) / (HResolution * HResolution));
+                        lstDerivative.Add((list[i + 1] + list[i - 1] - 2 * list[i]) / (HResolution * HResolution));
                     }
                     int index = 0;
-                    double max = MathNet.Numerics.Statistics.Statistics.Maximum(lstTemp);
+                    double max = MathNet.Numerics.Statistics.Statistics.Maximum(lstDerivative);
                     bool find = false;
                     //找偏导数中第一个最大值索引
-                    while (!find && index < lstTemp.Count)
+                    while (!find && index < lstDerivative.Count)
                     {
-                        if (lstTemp[index] == max)
+                        if (lstDerivative[index] == max)
                         {
                             find = true;
                         }

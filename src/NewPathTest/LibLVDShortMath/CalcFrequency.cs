@@ -126,7 +126,7 @@ namespace MelviRix.LVDShortMath
                         // 找到更精确的上升沿索引
                         i = 0;
                         int count = 0;
-                        List<int> peakValueIndex = new List<int>();
+                        List<int> halfPeriodCounts = new List<int>();
 
                         bool bFoundIdx = false;
 
@@ -160,7 +160,7 @@ namespace MelviRix.LVDShortMath
                                     count++;
                                 }
                             }
-                            peakValueIndex.Add(count);
+                            halfPeriodCounts.Add(count);
                         }
 
 
@@ -168,17 +168,17 @@ namespace MelviRix.LVDShortMath
                         // 获取频率计算
                         double fResolution = HResolution; // 横向分辨率如果采样率是1MHz，则时间间隔是1us
                         double fTemp = 0;
-                        for (int k = 1; k < peakValueIndex.Count() - 1; k++)
+                        for (int k = 1; k < halfPeriodCounts.Count() - 1; k++)
                         {
-                            fTemp += peakValueIndex[k];
+                            fTemp += halfPeriodCounts[k];
                         }
 
                         fTemp *= 2; // 上升沿下降沿叫是一样的
 
-                        if (peakValueIndex.Count > 2)
+                        if (halfPeriodCounts.Count > 2)
                         {
                             // 计算频率
-                            calcResult = 1 / (fTemp / (peakValueIndex.Count - 2) * fResolution);
+                            calcResult = 1 / (fTemp / (halfPeriodCounts.Count - 2) * fResolution);
                             bCaled = true;
                         }
                         else
